@@ -88,6 +88,7 @@ public class StoryDirector : MonoBehaviour
     public float Bars { get { return bars; } }
     public bool SubVisible { get { return subText != null && Time.unscaledTime < subUntil; } }
     public string SubText { get { return subText; } }
+    public string SubWho { get { return subWho; } }
     public float SubStart { get { return subStart; } }
     public float SubUntil { get { return subUntil; } }
     public Color SubColor { get { return subColor; } }
