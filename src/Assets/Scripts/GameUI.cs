@@ -80,7 +80,7 @@ public class GameUI : MonoBehaviour
         set = MakePanel("Settings", "НАСТРОЙКИ", 96f, 420f, true);
         for (int i = 0; i < Labels.Length; i++) Row((K)i);
         Button(set, "ПО УМОЛЧАНИЮ", () => GameSettings.ResetDefaults(sd ? sd.SceneFov : -1f));
-        Button(set, "НАЗАД", () => Show(from), true);
+        Button(set, "НАЗАД", () => Show(from, true), true);
         Free(!sd);
         Show(menu);
     }
@@ -94,7 +94,7 @@ public class GameUI : MonoBehaviour
         if (busy) return;
         if (Input.GetKeyDown(KeyCode.Escape))
         {
-            if (cur == set) { Snd(cBack); Show(from); }
+            if (cur == set) { Snd(cBack); Show(from, true); }
             else if (cur == pause) { Snd(cBack); Resume(); }
             else if (cur == null && sd && sd.DeadAt < 0f && !sd.ShowCredits) Pause();
         }
@@ -139,13 +139,14 @@ public class GameUI : MonoBehaviour
         p.y -= 64f;
     }
 
-    void Show(Panel p)
+    void Show(Panel p, bool back = false)
     {
         if (cur != null) cur.go.SetActive(false);
         cur = p;
         if (p == null) return;
         if (p == set) Refresh();
-        p.go.SetActive(true); p.sel = 0; Mark(p);
+        p.go.SetActive(true); if (!back) p.sel = 0;
+        Mark(p);
         if (p == pause || p == set) InputBlocked = true;
     }
 

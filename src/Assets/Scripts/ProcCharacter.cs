@@ -126,7 +126,7 @@ public class ProcCharacter : MonoBehaviour
                 sl = new Vector3(-70, 0, -30); sr = new Vector3(-70, 0, 30); el = er = new Vector3(-100, 0, 0);
                 lgL = new Vector3(-30, 0, -5); lgR = new Vector3(-5, 0, 5); knL = new Vector3(55, 0, 0); knR = new Vector3(10, 0, 0); break;
             case Mode.KO: // без сознания: руки раскинуты, голова набок
-                hp = new Vector3(0, 0.15f, 0); hr = new Vector3(-90, 0, 0); hd = new Vector3(0, 40, 0);
+                hp = new Vector3(0, 0.15f, 0); hr = new Vector3(-90, 0, 0); hd = new Vector3(12, 40, 0);
                 sl = new Vector3(-5, 0, -75); sr = new Vector3(-5, 0, 70); el = new Vector3(-15, 0, 0); er = new Vector3(-25, 0, 0);
                 lgL = new Vector3(0, 0, -12); lgR = new Vector3(-10, 0, 10); knR = new Vector3(15, 0, 0); break;
         }

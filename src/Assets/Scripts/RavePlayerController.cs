@@ -21,19 +21,19 @@ public class RavePlayerController : MonoBehaviour
     float yaw, pitch, vy;
     bool dead;
 
-    void Awake()
+    void Awake() { cc = GetComponent<CharacterController>(); }
+
+    // камера ищется в Start: у собранного кодом игрока она появляется после AddComponent
+    void Start()
     {
-        cc = GetComponent<CharacterController>();
         var c = GetComponentInChildren<Camera>();
         if (!c) c = Camera.main;
         cam = c ? c.transform : null;
-    }
-
-    void Start()
-    {
         if (cam) cam.localPosition = new Vector3(0f, eyeHeight, 0f);
         SyncLook();
     }
+
+    void OnDisable() { currentSpeed = 0f; }    // катсцена забрала управление
 
     // взгляд продолжается с того места, где его оставила катсцена
     public void SyncLook()
