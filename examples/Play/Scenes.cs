@@ -92,7 +92,7 @@ public static class Scenes
 
         var lamps = new GameObject("LAMPS").transform;
         Lamp("FlickerLight_1", lamps, new Vector3(-4, 2.8f, 8), LightType.Point, 12f, 8f);
-        Lamp("BlinkLight_1", lamps, new Vector3(6, 3, 35), LightType.Point, 6f, 5f);
+        Lamp("BlinkLight_1", lamps, new Vector3(-3, 2.8f, 9), LightType.Point, 6f, 5f);
         Lamp("FireLight_1", lamps, new Vector3(-5, 1.5f, 20), LightType.Point, 4f, 5f);
         var moonSpot = Lamp("Moon_Spot", lamps, new Vector3(0, 20, 30), LightType.Spot, 2f, 30f);
         moonSpot.spotAngle = 30f; moonSpot.transform.rotation = Quaternion.Euler(80, 0, 0);

@@ -1,0 +1,44 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+using static StoryDirector.State;
+
+public class StoryTests
+{
+    static float Tint(string name)
+    {
+        var b = new MaterialPropertyBlock();
+        GameObject.Find(name).GetComponent<MeshRenderer>().GetPropertyBlock(b);
+        return b.GetColor(Shader.PropertyToID("_Tint")).a;
+    }
+
+    // jobs 4, 7 (+ dawn of job 9): deal, injection, trip, chase along the street, finale, credits
+    [Fact]
+    public void PlayerRunsTheStoryToCreditsCountingOnlyHisDoors()
+    {
+        Game.Start("Game");
+        var sd = Game.Find<StoryDirector>();
+        var seen = new List<StoryDirector.State> { sd.Phase };
+        bool At(StoryDirector.State s)
+        {
+            if (seen[^1] != sd.Phase) seen.Add(sd.Phase);
+            return sd.Phase == s;
+        }
+        Game.Do("hold W 8");
+        Assert.True(Game.Until(() => At(Act1) && sd.Prompt != null, 40f));
+        Game.Do("press E");
+        Assert.True(Game.Until(() => At(Chase), 60f));
+        var night = Tint("Shaft_Moon_Spot");
+        Game.Do("down W");
+        Assert.True(Game.Until(() => At(Finale), 30f));
+        Game.Do("up W");
+        Assert.True(Game.Until(() => At(End) && sd.ShowCredits, 80f));
+        Assert.Equal(new[] { Act1, Inject, Trip, Chase, Finale, End }, seen);
+        // the dealer kicked Door_Alley, the hero ran through Door_Iron: only his counts
+        Assert.Null(GameObject.Find("Door_Alley"));
+        Assert.Null(GameObject.Find("Door_Iron"));
+        Assert.Equal(1, sd.Doors);
+        // dawn: the shafts dim
+        Assert.True(night > 0.3f && Tint("Shaft_Moon_Spot") < night * 0.5f, $"{night}");
+    }
+}
