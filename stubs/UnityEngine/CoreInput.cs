@@ -15,7 +15,7 @@ namespace UnityEngine
 
     public static class Input
     {
-        static readonly HashSet<KeyCode> held = new(), prev = new(), down = new(), up = new();
+        static readonly HashSet<KeyCode> held = new(), prev = new(), down = new();
         static Vector2 delta, frameDelta;
         public static Vector3 mousePosition = new(960, 540, 0);
 
@@ -25,19 +25,16 @@ namespace UnityEngine
 
         internal static void BeginFrame()
         {
-            down.Clear(); up.Clear();
+            down.Clear();
             foreach (var k in held) if (!prev.Contains(k)) down.Add(k);
-            foreach (var k in prev) if (!held.Contains(k)) up.Add(k);
             prev.Clear(); prev.UnionWith(held);
             frameDelta = delta; delta = Vector2.zero;
         }
 
         public static bool GetKey(KeyCode k) => prev.Contains(k);
         public static bool GetKeyDown(KeyCode k) => down.Contains(k);
-        public static bool GetKeyUp(KeyCode k) => up.Contains(k);
         public static bool GetMouseButton(int b) => GetKey(KeyCode.Mouse0 + b);
         public static bool GetMouseButtonDown(int b) => GetKeyDown(KeyCode.Mouse0 + b);
-        public static bool GetMouseButtonUp(int b) => GetKeyUp(KeyCode.Mouse0 + b);
 
         // оси как в стандартном Input Manager; мышь — 0.1 на пиксель
         public static float GetAxisRaw(string axis)
@@ -113,7 +110,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object m) => Console.Error.WriteLine(m);
         public static void LogWarning(object m) => Console.Error.WriteLine("warning: " + m);
     }
 

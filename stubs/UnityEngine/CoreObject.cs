@@ -8,7 +8,6 @@ namespace UnityEngine
 {
     public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
     public enum FindObjectsInactive { Exclude, Include }
-    public enum FindObjectsSortMode { None, InstanceID }
     public enum Space { World, Self }
 
     public class Object
@@ -33,7 +32,6 @@ namespace UnityEngine
         {
             if (o) Engine.destroyQueue.Add((o, Time.time + t));
         }
-        public static void DestroyImmediate(Object o) { if (o) o.DestroyNow(); }
         internal virtual void DestroyNow() { destroyed = true; }
 
         public static T FindAnyObjectByType<T>() where T : Object
@@ -43,7 +41,6 @@ namespace UnityEngine
         }
         public static T[] FindObjectsByType<T>(FindObjectsInactive inactive = FindObjectsInactive.Exclude) where T : Object
             => Engine.Find(typeof(T), inactive == FindObjectsInactive.Include).ConvertAll(o => (T)o).ToArray();
-        public static T[] FindObjectsByType<T>(FindObjectsSortMode sort) where T : Object => FindObjectsByType<T>();
     }
 
     public class ScriptableObject : Object
@@ -224,7 +221,6 @@ namespace UnityEngine
             c.Step();
             return c;
         }
-        public void StopCoroutine(Coroutine c) { if (c != null) c.done = true; }
         public void StopAllCoroutines() { foreach (var c in routines) c.done = true; routines.Clear(); }
     }
 

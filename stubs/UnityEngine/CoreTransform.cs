@@ -16,8 +16,6 @@ namespace UnityEngine
         internal Transform() { }
 
         public Transform parent { get => par; set => SetParent(value, true); }
-        public int childCount => children.Count;
-        public Transform GetChild(int i) => children[i];
         public IEnumerator GetEnumerator() => new List<Transform>(children).GetEnumerator();
 
         public void SetParent(Transform p, bool worldPositionStays = true)
@@ -33,9 +31,8 @@ namespace UnityEngine
         }
         internal void Unlink() { if (par != null) par.children.Remove(this); par = null; }
         static float Div(float a, float b) => b == 0f ? 0f : a / b;
-        static Vector3 Mul(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
 
-        public Vector3 lossyScale => par == null ? localScale : Mul(par.lossyScale, localScale);
+        public Vector3 lossyScale => par == null ? localScale : Vector3.Scale(par.lossyScale, localScale);
         public Vector3 position
         {
             get => par == null ? localPosition : par.TransformPoint(localPosition);
@@ -46,21 +43,18 @@ namespace UnityEngine
             get => par == null ? localRotation : par.rotation * localRotation;
             set => localRotation = par == null ? value : Quaternion.Inverse(par.rotation) * value;
         }
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 right => rotation * Vector3.right;
         public Vector3 up => rotation * Vector3.up;
 
         public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
-        public Vector3 TransformPoint(Vector3 p) => position + rotation * Mul(lossyScale, p);
+        public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
         public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             var s = lossyScale; var v = Quaternion.Inverse(rotation) * (p - position);
             return new Vector3(Div(v.x, s.x), Div(v.y, s.y), Div(v.z, s.z));
         }
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
         public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
 
         public void Rotate(Vector3 euler, Space space = Space.Self)

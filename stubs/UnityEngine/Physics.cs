@@ -45,7 +45,7 @@ namespace UnityEngine
     public class ControllerColliderHit
     {
         public Collider collider;
-        public Vector3 normal, point, moveDirection;
+        public Vector3 normal, point;
     }
 
     // Игрок-капсула как коробка 2r × height: сдвиг по осям Y, X, Z с упором в первую преграду
@@ -102,13 +102,8 @@ namespace UnityEngine
                 Sweep(obst, 1, -2f * Skin, out var below);
                 isGrounded = below != null;
             }
-            var dir = motion.normalized;
             foreach (var h in hits)
-            {
-                var e = new ControllerColliderHit { collider = h.c, normal = h.n, moveDirection = dir };
-                e.point = h.c.ClosestPoint(bounds.center);
-                Engine.SendAll(go, "OnControllerColliderHit", e);
-            }
+                Engine.SendAll(go, "OnControllerColliderHit", new ControllerColliderHit { collider = h.c, normal = h.n, point = h.c.ClosestPoint(bounds.center) });
         }
 
         // допустимый сдвиг по оси a (m со знаком) и преграда, что его ограничила
@@ -162,11 +157,7 @@ namespace UnityEngine
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance,
             int layerMask, QueryTriggerInteraction q) => Cast(origin, direction, maxDistance, layerMask, q).ToArray();
 
-        public static void IgnoreCollision(Collider a, Collider b, bool ignore = true)
-        {
-            if (ignore) { a.ignored.Add(b); b.ignored.Add(a); }
-            else { a.ignored.Remove(b); b.ignored.Remove(a); }
-        }
+        public static void IgnoreCollision(Collider a, Collider b) { a.ignored.Add(b); b.ignored.Add(a); }
 
         internal static float Get(Vector3 v, int i) => i == 0 ? v.x : i == 1 ? v.y : v.z;
         internal static Vector3 Axis(int i) => i == 0 ? Vector3.right : i == 1 ? Vector3.up : Vector3.forward;

@@ -147,7 +147,6 @@ namespace UnityEngine
         public void SetTextureOffset(string n, Vector2 o) { props[n + "_Offset"] = o; }
         public void EnableKeyword(string k) { keywords.Add(k); }
         public void DisableKeyword(string k) { keywords.Remove(k); }
-        public bool IsKeywordEnabled(string k) => keywords.Contains(k);
     }
 
     public sealed class MaterialPropertyBlock
