@@ -74,17 +74,11 @@ namespace UnityEngine
         public void SetActive(bool on)
         {
             if (on == active) return;
-            var was = new List<Behaviour>(); Collect(this, was);
+            var was = GetComponentsInChildren<Behaviour>();
             active = on;
-            var now = new List<Behaviour>(); Collect(this, now);
+            var now = GetComponentsInChildren<Behaviour>();
             if (on) foreach (var b in now) Engine.Activate(b);
             else foreach (var b in was) b.Deactivate(true);
-        }
-        static void Collect(GameObject g, List<Behaviour> list)
-        {
-            if (!g.activeInHierarchy) return;
-            foreach (var c in g.components) if (c is Behaviour b) list.Add(b);
-            foreach (var ch in g.transform.children) Collect(ch.gameObject, list);
         }
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));

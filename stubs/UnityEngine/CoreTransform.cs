@@ -50,6 +50,14 @@ namespace UnityEngine
         public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
         public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
         public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
+        // мировой AABB локальной коробки: восемь углов через TransformPoint
+        internal Bounds WorldBounds(Bounds local)
+        {
+            var b = new Bounds(TransformPoint(local.min), Vector3.zero);
+            for (int i = 1; i < 8; i++)
+                b.Encapsulate(TransformPoint(Vector3.Scale(local.size, new Vector3(i & 1, i >> 1 & 1, i >> 2 & 1)) + local.min));
+            return b;
+        }
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             var s = lossyScale; var v = Quaternion.Inverse(rotation) * (p - position);

@@ -25,21 +25,7 @@ namespace UnityEngine
     public class BoxCollider : Collider
     {
         public Vector3 center, size = Vector3.one;
-        // мировой AABB восьми углов коробки
-        public override Bounds bounds
-        {
-            get
-            {
-                Bounds b = default;
-                for (int i = 0; i < 8; i++)
-                {
-                    var k = new Vector3((i & 1) - 0.5f, (i >> 1 & 1) - 0.5f, (i >> 2 & 1) - 0.5f);
-                    var p = transform.TransformPoint(center + Vector3.Scale(size, k));
-                    if (i == 0) b = new Bounds(p, Vector3.zero); else b.Encapsulate(p);
-                }
-                return b;
-            }
-        }
+        public override Bounds bounds => transform.WorldBounds(new Bounds(center, size));
     }
 
     public class ControllerColliderHit

@@ -77,18 +77,13 @@ namespace UnityEngine
         public void SetPropertyBlock(MaterialPropertyBlock b) { block = new MaterialPropertyBlock(); block.colors = new(b.colors); }
         public void GetPropertyBlock(MaterialPropertyBlock b) { b.colors = block != null ? new(block.colors) : new(); }
 
-        // мировой AABB сетки: восемь углов через transform
+        // мировой AABB сетки
         public Bounds bounds
         {
             get
             {
                 var mesh = GetComponent<MeshFilter>()?.sharedMesh;
-                if (mesh == null) return new Bounds(transform.position, Vector3.zero);
-                Vector3 lo = mesh.bounds.min, hi = mesh.bounds.max;
-                var b = new Bounds(transform.TransformPoint(lo), Vector3.zero);
-                for (int i = 1; i < 8; i++)
-                    b.Encapsulate(transform.TransformPoint((i & 1) == 0 ? lo.x : hi.x, (i & 2) == 0 ? lo.y : hi.y, (i & 4) == 0 ? lo.z : hi.z));
-                return b;
+                return mesh == null ? new Bounds(transform.position, Vector3.zero) : transform.WorldBounds(mesh.bounds);
             }
         }
     }
