@@ -32,6 +32,10 @@ public class StoryTests
         Game.Do("down W");
         Assert.True(Game.Until(() => At(Finale), 30f));
         Game.Do("up W");
+        // пауза в стоп-кадре удара: после неё время снова идёт как обычно
+        for (int i = 0; i < 3000 && Time.timeScale > 0.05f; i++) Game.Do("wait 0.02");
+        Game.Do("press Escape", "wait 0.5", "press Escape", "wait 0.1");
+        Assert.Equal(1f, Time.timeScale);
         Assert.True(Game.Until(() => At(End) && sd.ShowCredits, 80f));
         Assert.Equal(new[] { Act1, Inject, Trip, Chase, Finale, End }, seen);
         // the dealer kicked Door_Alley, the hero ran through Door_Iron: only his counts

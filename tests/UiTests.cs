@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using TMPro;
 using UnityEngine;
@@ -64,15 +65,20 @@ public class UiTests
     {
         Game.Start("Game");
         var hero = Game.Find<RavePlayerController>().transform;
+        var z = hero.position.z;
+        Assert.Throws<IndexOutOfRangeException>(() => Game.Do("hold W")); // без секунд: клавиша не залипает
         Game.Do("wait 1", "press Escape");
+        Assert.Equal(z, hero.position.z, 3);
         Assert.True(Shown(Game.Screen.ToString(), "ПАУЗА"));
         Assert.True(GameUI.InputBlocked);
         Assert.Equal(0f, Time.timeScale);
         var p = hero.position;
         var r = hero.rotation;
+        var look = Camera.main.transform.rotation;
         Game.Do("hold W 1", "mouse 400 0", "wait 0.2");
         Assert.Equal(p, hero.position);
         Assert.Equal(0f, Quaternion.Angle(r, hero.rotation)); // и взгляд стоит
+        Assert.True(Quaternion.Angle(look, Camera.main.transform.rotation) < 1f); // качка головы не копится
         Game.Do("press Escape", "hold W 1", "mouse 400 0", "wait 0.2");
         Assert.False(GameUI.InputBlocked);
         Assert.Equal(1f, Time.timeScale);
@@ -105,6 +111,9 @@ public class UiTests
             var s = Game.Screen.ToString();
             Assert.True(Shown(s, "E") && Shown(s, "ЛКМ") && Shown(s, "ЗАБРАТЬ И УКОЛОТЬСЯ"));
             Assert.DoesNotContain("[E]", s);
+            // пауза в катсцене: в настройках — поле зрения игры, а не кадра катсцены
+            Game.Do("press Escape", "press S", "press Return");
+            Assert.True(Shown(Game.Screen.ToString(), Mathf.RoundToInt(sd.SceneFov) + "°") && Camera.main.fieldOfView < sd.SceneFov - 1f);
         }
         finally
         {

@@ -42,7 +42,7 @@ public static class Program
             case "wait": Wait(Num(a[1])); break;
             case "press": Press(Key(a[1])); break;
             case "click": Press(KeyCode.Mouse0); break;
-            case "hold": Input.SetKey(Key(a[1]), true); Wait(Num(a[2])); Input.SetKey(Key(a[1]), false); Step(); break;
+            case "hold": var k = Key(a[1]); var s = Num(a[2]); Input.SetKey(k, true); Wait(s); Input.SetKey(k, false); Step(); break;
             case "down": Input.SetKey(Key(a[1]), true); Step(); break;
             case "up": Input.SetKey(Key(a[1]), false); Step(); break;
             case "mouse": Input.MoveMouse(Num(a[1]), Num(a[2])); Step(); break;

@@ -239,7 +239,7 @@ public class AtmosphereFX : MonoBehaviour
         dawnK = Mathf.MoveTowards(dawnK, Dawn ? 0.25f : 1f, Time.unscaledDeltaTime * 0.5f);   // в финале шафты не исчезают, а тускнеют
         foreach (var lp in lamps)
         {
-            if (!lp.l) continue;
+            if (!lp.l) { if (lp.shaft) lp.shaft.enabled = false; if (lp.halo) lp.halo.enabled = false; continue; }   // лампу разбили — луч и ореол гаснут
             float f = LampFactor(lp, t);
             if (lp.kind != 0) lp.l.intensity = lp.baseI * f;
             bool on = lp.l.isActiveAndEnabled;
@@ -466,7 +466,7 @@ public class AtmosphereFX : MonoBehaviour
             if (!seg) continue;
             var b = BoundsOf(seg.transform);
             // отступ от стен
-            b.Expand(-1.5f);
+            b.Expand(new Vector3(-1.5f, 0f, -1.5f));
             if (b.size.x > 1f && b.size.z > 1f) Haze(root, b, z.Item2, z.Item3);
         }
         // Сигарета дилера: тонкая струйка дыма

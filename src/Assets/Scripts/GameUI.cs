@@ -88,7 +88,7 @@ public class GameUI : MonoBehaviour
     void Update()
     {
         InputBlocked = cur != null && (cur == pause || cur == set);
-        if (sd && InputBlocked) Time.timeScale = 0f; // пауза держится, даже если сюжет трогал время
+        if (sd && InputBlocked) { if (Time.timeScale > 0f) scale0 = Time.timeScale; Time.timeScale = 0f; } // пауза держится, а время, что задал сюжет, вернётся после неё
         moved = (Input.mousePosition - lastMouse).sqrMagnitude > 0f; lastMouse = Input.mousePosition;
         if (sd) Hud();
         if (busy) return;
@@ -269,6 +269,7 @@ public class GameUI : MonoBehaviour
         if (i == 1) return GameSettings.Sensitivity;
         if (i == 3) return GameSettings.Shake;
         if (GameSettings.Fov > 0f) return GameSettings.Fov;
+        if (live && live.sd) return live.sd.BaseFov;
         return Camera.main ? Camera.main.fieldOfView : 90f;
     }
 

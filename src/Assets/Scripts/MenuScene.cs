@@ -100,7 +100,7 @@ public class MenuScene : MonoBehaviour
             float yaw = (Mathf.PerlinNoise(t * 0.35f, 0) - 0.5f) * 0.8f;
             float pitch = (Mathf.PerlinNoise(0, t * 0.3f) - 0.5f) * 0.6f;
             cam.rotation = Quaternion.LookRotation(target - pos)
-                           * Quaternion.Euler(yaw, pitch, Mathf.Sin(t * 0.13f) * 0.5f);
+                           * Quaternion.Euler(pitch, yaw, Mathf.Sin(t * 0.13f) * 0.5f);
         }
 
         if (bulbPivot)

@@ -48,7 +48,8 @@ public class RavePlayerController : MonoBehaviour
 
     void Update()
     {
-        if (dead || GameUI.InputBlocked) return;
+        if (dead) return;
+        if (GameUI.InputBlocked) { if (cam) cam.localRotation = Quaternion.Euler(pitch, 0f, 0f); return; } // взгляд стоит, качка режиссёра не копится
         float dt = Time.deltaTime;
 
         // обзор: задаётся заново каждый кадр, качку и тряску режиссёр добавляет в LateUpdate
