@@ -37,7 +37,8 @@ public class FxTests
             lo = Mathf.Min(lo, vig.intensity.value);
             hi = Mathf.Max(hi, vig.intensity.value);
         }
-        Assert.True(hi - lo > 0.1f, $"{lo}..{hi}");
+        // удар 0.15 при силе 1; кадр (1/60 с) может лечь после пика, тогда виден лишь ~0.62 удара
+        Assert.True(hi - lo > 0.06f, $"{lo}..{hi}");
         Assert.NotEqual(hue, col.hueShift.value);
         Assert.Equal(0f, Shader.GetGlobalFloat("_BR_Trip"));
         var sd = Game.Find<StoryDirector>();
