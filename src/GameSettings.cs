@@ -57,8 +57,8 @@ public static class GameSettings
         AudioListener.volume = Volume;
         var p = Object.FindAnyObjectByType<RavePlayerController>();
         if (p) p.mouseSensitivity = Sensitivity;
-        var tv = Object.FindAnyObjectByType<StoryDirector>();
-        if (tv && Fov > 0f) tv.BaseFov = Fov;
+        var sd = Object.FindAnyObjectByType<StoryDirector>();
+        if (sd && Fov > 0f) sd.BaseFov = Fov;
         StoryDirector.ShakeScale = Shake;
         if (Screen.fullScreen != Fullscreen) Screen.fullScreen = Fullscreen;
         QualitySettings.vSyncCount = VSync ? 1 : 0;

@@ -317,7 +317,7 @@ public class StoryDirector : MonoBehaviour
             if (flat.sqrMagnitude > 0.0004f)
                 player.rotation = Quaternion.Slerp(player.rotation, Quaternion.LookRotation(flat), k);
             camClean = Quaternion.Slerp(camClean,
-                Quaternion.Euler(Mathf.Clamp(-Mathf.Atan2(d.y, Mathf.Max(0.05f, flat.magnitude)) * 57.29578f, -80f, 80f), 0, 0), k);
+                Quaternion.Euler(Mathf.Clamp(-Mathf.Atan2(d.y, Mathf.Max(0.05f, flat.magnitude)) * Mathf.Rad2Deg, -80f, 80f), 0, 0), k);
         }
         float t2 = Time.time;
         var shake = Quaternion.Euler(
@@ -699,7 +699,6 @@ public class StoryDirector : MonoBehaviour
         var h = FindIn(dealer.head, "Hood");
         var hf = FindIn(dealer.head, "Hood_Face");
         var p1 = h ? h.localPosition : Vector3.zero;
-        var p2 = hf ? hf.localPosition : Vector3.zero;
         for (float t = 0; t < 0.22f; t += Time.deltaTime)
         {
             float k = t / 0.22f;
@@ -830,7 +829,6 @@ public class StoryDirector : MonoBehaviour
         float speed = Time.deltaTime > 0 ? distStep / Time.deltaTime : 0f;
         // сглаженный темп: без него рваная скорость дёргает камеру
         walkSmooth = Mathf.Lerp(walkSmooth, Mathf.Clamp01(speed / 1.2f), 1f - Mathf.Exp(-3f * Time.deltaTime));
-        float w = walkSmooth;
         float prev = stepPhase;
         stepPhase += distStep / 1.35f;
         if (Mathf.Floor(prev) != Mathf.Floor(stepPhase))
@@ -846,7 +844,7 @@ public class StoryDirector : MonoBehaviour
         // асимметричная кривая: пятка бьёт жёстко, подошва катится
         float up = Mathf.Pow(1f - ph, 3f);
         float bump = Mathf.Sin(ph * Mathf.PI);
-        float jb = w;
+        float jb = walkSmooth;
         float f = ShakeScale;
         float head = ((-0.055f * up + 0.015f * bump) * jb - 0.07f * stumble * Mathf.Sin(stumble * Mathf.PI)) * f;
         float side = Mathf.Sin(stepPhase * Mathf.PI) * 0.035f * jb * f;
@@ -1400,9 +1398,9 @@ public class StoryDirector : MonoBehaviour
     {
         dawnNow = true;
         AtmosphereFX.Dawn = true;
-        var dir9pt = GameObject.Find("Finale_SunriseDirection");
-        var seat9 = GameObject.Find("Finale_HeroSeat");
-        var dir = dir9pt && seat9 ? Flat(dir9pt.transform.position - seat9.transform.position) : Vector3.forward;
+        var sunPt = GameObject.Find("Finale_SunriseDirection");
+        var seatPt = GameObject.Find("Finale_HeroSeat");
+        var dir = sunPt && seatPt ? Flat(sunPt.transform.position - seatPt.transform.position) : Vector3.forward;
         dir = dir.sqrMagnitude > 0.01f ? dir.normalized : Vector3.forward;
         // утренний туман и небо, солнце со стороны рассвета
         RenderSettings.fogColor = new Color(0.58f, 0.62f, 0.67f);

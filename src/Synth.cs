@@ -243,9 +243,9 @@ public static class Synth
             default:
                 mf = new float[] { 90 }; ma = new float[] { 0f }; md = new float[] { 40f }; break;
         }
-        float gain = .38f + .18f * (heavy - 1f);
+        float seconds = .38f + .18f * (heavy - 1f);
 
-        return Make("Foot_" + s + "_" + seed + (heavy > 1f ? "_L" : ""), gain, t =>
+        return Make("Foot_" + s + "_" + seed + (heavy > 1f ? "_L" : ""), seconds, t =>
         {
             float qt = heavy > 1f ? .55f : 1f;
             float n = Noise();
@@ -318,8 +318,7 @@ public static class Synth
             a = a * a;
             float tail = Mathf.Clamp01(t * 25f) * Mathf.Clamp01((seconds - t) * 12f);
             float n = Noise();
-            float v = lp.Run(bp.Run(n) * 7f + lo.Run(n) * 3f) * a * tail;
-            return v;
+            return lp.Run(bp.Run(n) * 7f + lo.Run(n) * 3f) * a * tail;
         }, .80f);
     }
 
@@ -414,24 +413,24 @@ public static class Synth
         float[] md = { 5, 7, 10, 14, 20 };
         return Make("PipeHit", 1.2f, t =>
             Modes(t, mf, ma, md) * Atk(t)
-            + thud.Run(Noise()) * 8f * Exp3(t, 45f)
-            + click.Run(Noise()) * Exp3(t, 220f) * .7f, .95f);
+            + thud.Run(Noise()) * 8f * AtkExp(t, 45f)
+            + click.Run(Noise()) * AtkExp(t, 220f) * .7f, .95f);
     }
 
-    static float Exp3(float t, float k) { return Atk(t) * Mathf.Exp(-t * k); }
+    static float AtkExp(float t, float k) { return Atk(t) * Mathf.Exp(-t * k); }
 
     // --------------------------------------------------------- body fall
     public static AudioClip BodyFall()
     {
-        var bp = LP(190, .7f); var hp = BP(1600, .7f); var cl = BP(2600, .5f);
+        var lp = LP(190, .7f); var bp = BP(1600, .7f); var cl = BP(2600, .5f);
         var r = new System.Random(7);
         float[] env = SmoothRandom(r, 12);
 
         return Make("BodyFall", 0.95f, t =>
         {
             float body = Mathf.Sin(TwoPi * (58f - 22f * Mathf.Clamp01(t * 6f)) * t) * Mathf.Exp(-t * 13f);
-            float thud = bp.Run(Noise()) * 13f * Atk(t) * Mathf.Exp(-t * 11f);
-            float settle = hp.Run(Noise()) * 4f * Atk(t) * Mathf.Exp(-t * 14f);
+            float thud = lp.Run(Noise()) * 13f * Atk(t) * Mathf.Exp(-t * 11f);
+            float settle = bp.Run(Noise()) * 4f * Atk(t) * Mathf.Exp(-t * 14f);
             // straps/fabric sliding over after the landing
             float cloth = cl.Run(Noise()) * 3f * Mathf.Exp(-(t - .08f) * 5f) * (t > .08f ? 1 : 0)
                           * Sample(env, t * 14f);
@@ -446,7 +445,7 @@ public static class Synth
         float[] mf = { 2250, 3900, 5600 }, ma = { .5f, .32f, .16f }, md = { 150, 190, 260 };
         return Make("Click", 0.18f, t =>
             Modes(t, mf, ma, md) * Atk(t)
-            + hi.Run(Noise()) * Exp3(t, 400f) * .5f
+            + hi.Run(Noise()) * AtkExp(t, 400f) * .5f
             + Modes(t - .045f, mf, ma, md, .6f) * .5f, .8f);
     }
 
@@ -455,8 +454,8 @@ public static class Synth
     {
         var bp = BP(2200, 1.2f);
         return Make("CapPop", 0.20f, t =>
-            Mathf.Sin(TwoPi * (900f - 500f * Mathf.Clamp01(t * 14f)) * t) * Exp3(t, 90f) * .8f
-            + bp.Run(Noise()) * 6f * Exp3(t, 150f) * .55f, .75f);
+            Mathf.Sin(TwoPi * (900f - 500f * Mathf.Clamp01(t * 14f)) * t) * AtkExp(t, 90f) * .8f
+            + bp.Run(Noise()) * 6f * AtkExp(t, 150f) * .55f, .75f);
     }
 
     // --------------------------------------------------------------- syringe
@@ -464,9 +463,9 @@ public static class Synth
     {
         var bp = BP(4200, 1.0f); var lo = LP(260, .7f);
         return Make("Prick", 0.16f, t =>
-            bp.Run(Noise()) * 7f * Exp3(t, 110f) * .5f
-            + lo.Run(Noise()) * 10f * Exp3(t, 60f) * .5f
-            + Mathf.Sin(TwoPi * 150f * t) * Exp3(t, 50f) * 0.4f, .7f);
+            bp.Run(Noise()) * 7f * AtkExp(t, 110f) * .5f
+            + lo.Run(Noise()) * 10f * AtkExp(t, 60f) * .5f
+            + Mathf.Sin(TwoPi * 150f * t) * AtkExp(t, 50f) * 0.4f, .7f);
     }
 
     // -------------------------------------------------------------- hiss
