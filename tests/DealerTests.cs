@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Барыга (issue 4): поворот к герою
+// Барыга: поворот к герою
 public class DealerTests
 {
     [Fact]

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Шумы (issue 5): улица, шаги героя и барыги, рассвет — через вызовы StoryDirector
+// Шумы: улица, шаги героя и барыги, рассвет — через вызовы StoryDirector
 public class FoleyTests
 {
     static AudioSource Src(string name) => GameObject.Find(name).GetComponent<AudioSource>();

@@ -5,7 +5,7 @@ using Xunit;
 
 public class FxTests
 {
-    // job 9: shaft + halo under the canopy, only a halo for a blinking sign, dust from a broken door
+    // shaft + halo under the canopy, only a halo for a blinking sign, dust from a broken door
     [Fact]
     public void AtmosphereLightsLampsAndDustsBrokenDoors()
     {
@@ -22,7 +22,7 @@ public class FxTests
         Assert.True(dust.particleCount > before);
     }
 
-    // job 10: withdrawal vignette beats, trip hue flows; _BR_Trip only once withdrawal is gone
+    // withdrawal vignette beats, trip hue flows; _BR_Trip only once withdrawal is gone
     [Fact]
     public void PostFxPulsesInWithdrawalAndFlowsInTrip()
     {
@@ -50,7 +50,7 @@ public class FxTests
         Assert.True(Shader.GetGlobalFloat("_BR_Trip") > 0.3f);
     }
 
-    // job 11: a car drives along its street and comes back to the start after its range
+    // a car drives along its street and comes back to the start after its range
     [Fact]
     public void CityCarWrapsAfterItsRange()
     {

@@ -5,7 +5,7 @@ using Xunit;
 
 public class LibraryTests
 {
-    // job 12: every public generator gives a sounding clip within ±1
+    // every public generator gives a sounding clip within ±1
     [Fact]
     public void SynthGeneratorsMakeAudibleClips()
     {
@@ -21,7 +21,7 @@ public class LibraryTests
         }
     }
 
-    // job 12: the fire lights its rows at level 1 and dies out at 0
+    // the fire lights its rows at level 1 and dies out at 0
     [Fact]
     public void PixelFireBurnsAndDiesOut()
     {
@@ -36,7 +36,7 @@ public class LibraryTests
         Assert.All(f.tex.GetPixels32(), p => Assert.Equal(0, p.a));
     }
 
-    // job 12: hover only over an active node
+    // hover only over an active node
     [Fact]
     public void HoverNeedsAnActiveNodeUnderTheMouse()
     {

@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using Xunit;
 
-// Герой (issue 3): путь к барыге, удар, заряд огня и смерть
+// Герой: путь к барыге, удар, заряд огня и смерть
 public class PlayerTests
 {
     [Fact]

@@ -12,7 +12,7 @@ public class StoryTests
         return b.GetColor(Shader.PropertyToID("_Tint")).a;
     }
 
-    // jobs 4, 7 (+ dawn of job 9): deal, injection, trip, chase along the street, finale, credits
+    // deal, injection, trip, chase along the street, finale, credits, dawn
     [Fact]
     public void PlayerRunsTheStoryToCreditsCountingOnlyHisDoors()
     {
