@@ -87,9 +87,9 @@ public class AtmosphereFX : MonoBehaviour
     {
         var root = new GameObject("FX_Lamps").transform;
         root.SetParent(transform, false);
-        var anyLight = FindObjectsByType<Light>(FindObjectsInactive.Exclude);
+        var allLights = FindObjectsByType<Light>(FindObjectsInactive.Exclude);
         int n = 1;
-        foreach (var l in anyLight)
+        foreach (var l in allLights)
         {
             if (l.type == LightType.Directional) continue;
             if (UnderCity(l.transform)) continue;               // городской задник — без лучей

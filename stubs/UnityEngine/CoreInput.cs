@@ -15,7 +15,7 @@ namespace UnityEngine
 
     public static class Input
     {
-        static readonly HashSet<KeyCode> held = new(), prev = new(), down = new();
+        static readonly HashSet<KeyCode> held = new(), frameHeld = new(), down = new();
         static Vector2 delta, frameDelta;
         public static Vector3 mousePosition = new(960, 540, 0);
 
@@ -26,12 +26,12 @@ namespace UnityEngine
         internal static void BeginFrame()
         {
             down.Clear();
-            foreach (var k in held) if (!prev.Contains(k)) down.Add(k);
-            prev.Clear(); prev.UnionWith(held);
+            foreach (var k in held) if (!frameHeld.Contains(k)) down.Add(k);
+            frameHeld.Clear(); frameHeld.UnionWith(held);
             frameDelta = delta; delta = Vector2.zero;
         }
 
-        public static bool GetKey(KeyCode k) => prev.Contains(k);
+        public static bool GetKey(KeyCode k) => frameHeld.Contains(k);
         public static bool GetKeyDown(KeyCode k) => down.Contains(k);
         public static bool GetMouseButton(int b) => GetKey(KeyCode.Mouse0 + b);
         public static bool GetMouseButtonDown(int b) => GetKeyDown(KeyCode.Mouse0 + b);
