@@ -1438,12 +1438,16 @@ public class StoryDirector : MonoBehaviour
             RenderSettings.sun = moon;
         }
         foreach (var r in Object.FindObjectsByType<Renderer>())
-            foreach (var m in r.sharedMaterials)
-                if (m && (m.name == "Windows" || m.name.StartsWith("Neon_") || m.name == "LED_Wall"))
+        {
+            var ms = r.sharedMaterials;
+            for (int i = 0; i < ms.Length; i++)
+                if (ms[i] && (ms[i].name == "Windows" || ms[i].name.StartsWith("Neon_") || ms[i].name == "LED_Wall"))
                 {
-                    r.material.DisableKeyword("_EMISSION");
-                    r.material.SetColor("_EmissionColor", Color.black);
+                    var m = r.materials[i];
+                    m.DisableKeyword("_EMISSION");
+                    m.SetColor("_EmissionColor", Color.black);
                 }
+        }
     }
 
     IEnumerator FinaleMusic()

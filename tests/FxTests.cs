@@ -41,6 +41,11 @@ public class FxTests
         Assert.True(hi - lo > 0.06f, $"{lo}..{hi}");
         Assert.NotEqual(hue, col.hueShift.value);
         Assert.Equal(0f, Shader.GetGlobalFloat("_BR_Trip"));
+        // withdrawal switched off: the trip is no longer held back
+        lomka.gameObject.SetActive(false);
+        Game.Do("wait 0.1");
+        Assert.True(Shader.GetGlobalFloat("_BR_Trip") > 0.3f);
+        lomka.gameObject.SetActive(true);
         var sd = Game.Find<StoryDirector>();
         Game.Do("hold W 8");
         Assert.True(Game.Until(() => sd.Prompt != null, 40f));

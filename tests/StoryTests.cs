@@ -18,6 +18,10 @@ public class StoryTests
     {
         Game.Start("Game");
         var sd = Game.Find<StoryDirector>();
+        var sign = new GameObject("Sign").AddComponent<MeshRenderer>();
+        var neon = new Material(Shader.Find("Universal Render Pipeline/Lit")) { name = "Neon_Green" };
+        neon.SetColor("_EmissionColor", Color.white);
+        sign.sharedMaterials = new[] { new Material(neon.shader) { name = "Brick" }, neon };
         var seen = new List<StoryDirector.State> { sd.Phase };
         bool At(StoryDirector.State s)
         {
@@ -42,7 +46,8 @@ public class StoryTests
         Assert.Null(GameObject.Find("Door_Alley"));
         Assert.Null(GameObject.Find("Door_Iron"));
         Assert.Equal(1, sd.Doors);
-        // dawn: the shafts dim
+        // dawn: the shafts dim, neon goes dark in whichever material slot it sits
         Assert.True(night > 0.3f && Tint("Shaft_Moon_Spot") < night * 0.5f, $"{night}");
+        Assert.Equal(Color.black, sign.sharedMaterials[1].GetColor("_EmissionColor"));
     }
 }

@@ -53,26 +53,36 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        Material own;
+        Material[] slots = { null };
+        readonly List<Material> owned = new();
         MaterialPropertyBlock block;
         public bool enabled = true, receiveShadows = true;
-        public Material sharedMaterial;
         public ShadowCastingMode shadowCastingMode = ShadowCastingMode.On;
         public LightProbeUsage lightProbeUsage = LightProbeUsage.BlendProbes;
         public ReflectionProbeUsage reflectionProbeUsage = ReflectionProbeUsage.BlendProbes;
 
-        public Material[] sharedMaterials => new[] { sharedMaterial };
-        // своя копия общего материала, как в Unity
-        public Material material
+        public Material sharedMaterial
+        {
+            get => slots.Length > 0 ? slots[0] : null;
+            set { if (slots.Length == 0) slots = new Material[1]; slots[0] = value; }
+        }
+        public Material[] sharedMaterials { get => (Material[])slots.Clone(); set => slots = (Material[])value.Clone(); }
+        public Material material { get => slots.Length > 0 ? Own(0) : null; set => sharedMaterial = value; }
+        public Material[] materials
         {
             get
             {
-                if (own != null && sharedMaterial == own) return own;
-                own = sharedMaterial ? new Material(sharedMaterial) : new Material(Shader.Find("Standard")) { name = "Default-Material" };
-                own.name += " (Instance)";
-                return sharedMaterial = own;
+                for (int i = 0; i < slots.Length; i++) Own(i);
+                return (Material[])slots.Clone();
             }
-            set => sharedMaterial = value;
+        }
+        // своя копия общего материала в слоте, как в Unity
+        Material Own(int i)
+        {
+            if (owned.Contains(slots[i])) return slots[i];
+            var m = slots[i] ? new Material(slots[i]) : new Material(Shader.Find("Standard")) { name = "Default-Material" };
+            m.name += " (Instance)"; owned.Add(m);
+            return slots[i] = m;
         }
         public void SetPropertyBlock(MaterialPropertyBlock b) { block = new MaterialPropertyBlock(); block.colors = new(b.colors); }
         public void GetPropertyBlock(MaterialPropertyBlock b) { b.colors = block != null ? new(block.colors) : new(); }

@@ -80,6 +80,7 @@ public class DrugTripFX : MonoBehaviour
     void OnDisable()
     {
         if (mode == Mode.Trip) Shader.SetGlobalFloat("_BR_Trip", 0f);
+        else lomkaWeight = 0f; // ломка ушла — приход больше не гасим
     }
 
     // «удар»: резкий рост на фазе, затем экспоненциальный спад
