@@ -61,13 +61,9 @@ namespace UnityEngine
         public LightProbeUsage lightProbeUsage = LightProbeUsage.BlendProbes;
         public ReflectionProbeUsage reflectionProbeUsage = ReflectionProbeUsage.BlendProbes;
 
-        public Material sharedMaterial
-        {
-            get => slots.Length > 0 ? slots[0] : null;
-            set { if (slots.Length == 0) slots = new Material[1]; slots[0] = value; }
-        }
+        public Material sharedMaterial { get => slots[0]; set => slots[0] = value; }
         public Material[] sharedMaterials { get => (Material[])slots.Clone(); set => slots = (Material[])value.Clone(); }
-        public Material material { get => slots.Length > 0 ? Own(0) : null; set => sharedMaterial = value; }
+        public Material material { get => Own(0); set => sharedMaterial = value; }
         public Material[] materials
         {
             get
